@@ -1,0 +1,8 @@
+namespace Tvdb
+{
+    public enum TranslationField
+    {
+        Name,
+        Overview
+    }
+}

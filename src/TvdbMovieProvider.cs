@@ -1,0 +1,314 @@
+using MediaBrowser.Common.Configuration;
+using MediaBrowser.Controller.Configuration;
+using MediaBrowser.Controller.Entities;
+using MediaBrowser.Controller.Entities.Movies;
+using MediaBrowser.Controller.Providers;
+using MediaBrowser.Model.Entities;
+using MediaBrowser.Model.IO;
+using MediaBrowser.Model.Providers;
+using MediaBrowser.Model.Serialization;
+using MediaBrowser.Common.Net;
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Linq;
+using MediaBrowser.Model.Net;
+using System.Net;
+
+namespace Tvdb
+{
+    public class TvdbMovieProvider : TvdbBaseProvider<Movie, MovieInfo>, IHasOrder
+    {
+        internal static TvdbMovieProvider Current { get; private set; }
+
+        private readonly IHttpClient _httpClient;
+        private readonly IFileSystem _fileSystem;
+        private readonly IServerConfigurationManager _config;
+
+        public TvdbMovieProvider(IHttpClient httpClient, IJsonSerializer jsonSerializer, IFileSystem fileSystem,
+            IServerConfigurationManager config)
+            : base(jsonSerializer)
+        {
+            _httpClient = httpClient;
+            _fileSystem = fileSystem;
+            _config = config;
+
+            Current = this;
+        }
+
+        /// <value>The order.</value>
+        public int Order => 2;
+
+        public async Task<IEnumerable<RemoteSearchResult>> GetSearchResults(MovieInfo searchInfo, CancellationToken cancellationToken)
+        {
+            var directoryService = new DirectoryService(_fileSystem);
+
+            if (IsValidMovie(searchInfo.ProviderIds))
+            {
+                var item = await GetMetadata(new RemoteMetadataFetchOptions<MovieInfo>
+                {
+                    SearchInfo = searchInfo,
+                    DirectoryService = directoryService
+
+                }, cancellationToken).ConfigureAwait(false);
+
+                if (item.HasMetadata)
+                {
+                    return new List<RemoteSearchResult> { item.ToRemoteSearchResult(Name) };
+                }
+            }
+
+            return await FindItem(searchInfo, "movie", directoryService, cancellationToken).ConfigureAwait(false);
+        }
+
+        public async Task<MetadataResult<Movie>> GetMetadata(RemoteMetadataFetchOptions<MovieInfo> options,
+            CancellationToken cancellationToken)
+        {
+            var info = options.SearchInfo;
+            var result = new MetadataResult<Movie>
+            {
+                QueriedById = true,
+            };
+
+            var providerIds = new ProviderIdDictionary(info.ProviderIds);
+
+            // If there's no tvdb id start with an item search first.
+            if (!IsValidMovie(providerIds))
+            {
+                result.QueriedById = false;
+
+                var searchResult = (await FindItem(info, "movie", options.DirectoryService, cancellationToken).ConfigureAwait(false)).FirstOrDefault();
+
+                if (searchResult != null)
+                {
+                    var tvdbId = searchResult.GetProviderId(MetadataProviders.Tvdb);
+                    if (!string.IsNullOrEmpty(tvdbId))
+                    {
+                        providerIds[MetadataProviders.Tvdb.ToString()] = tvdbId;
+                    }
+                }
+            }
+
+            cancellationToken.ThrowIfCancellationRequested();
+
+            if (IsValidMovie(providerIds))
+            {
+                var tvdbId = providerIds[MetadataProviders.Tvdb.ToString()];
+                result = await FetchMovieData(tvdbId, info.MetadataLanguage, info.MetadataCountryCode, options.DirectoryService, cancellationToken).ConfigureAwait(false);
+                result.HasMetadata = result.Item != null;
+            }
+
+            return result;
+        }
+
+        private async Task<MetadataResult<Movie>> FetchMovieData(string tvdbId, string language, string country, IDirectoryService directoryService, CancellationToken cancellationToken)
+        {
+            var result = new MetadataResult<Movie>();
+            var movieInfo = await EnsureMovieInfo(tvdbId, language, directoryService, cancellationToken).ConfigureAwait(false);
+
+            if (movieInfo == null)
+            {
+                return result;
+            }
+
+            result.Item = new Movie();
+            AddMovieInfo(result, movieInfo, language, country);
+
+            return result;
+        }
+
+        private void AddMovieInfo(MetadataResult<Movie> metadataResult, MovieData data, string language, string country)
+        {
+            var movieInfo = metadataResult.Item;
+
+            if (DateTimeOffset.TryParse(data.first_release?.date, out DateTimeOffset released))
+            {
+                movieInfo.PremiereDate = released;
+                movieInfo.ProductionYear = released.Year;
+            }
+
+            // Id
+            movieInfo.SetProviderId(MetadataProviders.Tvdb, data.id.ToString(CultureInfo.InvariantCulture));
+            if (data.remoteIds != null)
+            {
+                foreach (var id in data.remoteIds)
+                {
+                    var parsedId = id.GetProviderId();
+                    movieInfo.ProviderIds[parsedId.Key] = parsedId.Value;
+                }
+            }
+
+            var preferredLanguage = EntryPoint.Instance.ConvertToTvdbLanguage(language);
+            var overviewTranslation = data.translations?.GetOverviewTranslation(preferredLanguage);
+            if (overviewTranslation != null)
+            {
+                movieInfo.Overview = overviewTranslation.overview;
+            }
+            var nameTranslation = data.translations?.GetNameTranslation(preferredLanguage);
+            if (nameTranslation != null)
+            {
+                movieInfo.Name = nameTranslation.name;
+            }
+            else
+            {
+                movieInfo.Name = data.name;
+            }
+
+            if (data.trailers != null)
+            {
+                movieInfo.RemoteTrailers = GetRemoteTrailers(data.trailers, preferredLanguage);
+            }
+
+            if (data.genres != null)
+            {
+                movieInfo.SetGenres(data.genres.Select(i => i.name));
+            }
+
+            if (data.studios != null)
+            {
+                movieInfo.SetStudios(data.studios.Select(i => i.name));
+            }
+
+            if (data.contentRatings != null)
+            {
+                var usRating = TvdbEpisodeProvider.Current.GetContentRating(data.contentRatings, country);
+
+                if (usRating != null)
+                {
+                    movieInfo.OfficialRating = usRating.name;
+                }
+            }
+
+            metadataResult.ResetPeople();
+
+            if (data.characters != null)
+            {
+                var people = GetPersonInfos(data.characters);
+
+                foreach (var person in people)
+                {
+                    metadataResult.AddPerson(person);
+                }
+            }
+        }
+
+        internal async Task<MovieData> EnsureMovieInfo(string tvdbId, string language, IDirectoryService directoryService, CancellationToken cancellationToken)
+        {
+            if (string.IsNullOrEmpty(tvdbId))
+            {
+                throw new ArgumentNullException(nameof(tvdbId));
+            }
+
+            var dataFilePath = GetDataFilePath(tvdbId, language);
+
+            var cacheKey = dataFilePath;
+
+            if (!directoryService.TryGetFromCache(cacheKey, out MovieData seriesInfo))
+            {
+                var fileInfo = _fileSystem.GetFileSystemInfo(dataFilePath);
+
+                if (fileInfo.Exists && (DateTimeOffset.UtcNow - _fileSystem.GetLastWriteTimeUtc(fileInfo) <= EntryPoint.MetadataRefreshCacheTime))
+                {
+                    seriesInfo = await JsonSerializer.DeserializeFromFileAsync<MovieData>(dataFilePath).ConfigureAwait(false);
+                }
+
+                if (seriesInfo == null)
+                {
+                    seriesInfo = await FetchMainResult(tvdbId, language, cancellationToken).ConfigureAwait(false);
+                    if (seriesInfo != null)
+                    {
+                        _fileSystem.CreateDirectory(_fileSystem.GetDirectoryName(dataFilePath));
+                        JsonSerializer.SerializeToFile(seriesInfo, dataFilePath);
+                    }
+                }
+
+                directoryService.AddOrUpdateCache(cacheKey, seriesInfo);
+            }
+
+            return seriesInfo;
+        }
+
+        internal async Task<MovieData> FetchMainResult(string id, string language, CancellationToken cancellationToken)
+        {
+            string url = EntryPoint.BaseUrl + "/movies/" + id + "/extended?meta=translations";
+
+            cancellationToken.ThrowIfCancellationRequested();
+
+            try
+            {
+                using (var response = await EntryPoint.Instance.GetResponse(new HttpRequestOptions
+                {
+                    Url = url,
+                    CancellationToken = cancellationToken,
+                }).ConfigureAwait(false))
+                using (var json = response.Content)
+                {
+                    var obj = await JsonSerializer.DeserializeFromStreamAsync<MovieResponse>(json).ConfigureAwait(false);
+                    obj.ThrowIfNotSuccessful();
+                    cancellationToken.ThrowIfCancellationRequested();
+                    return obj.data;
+                }
+            }
+            catch (HttpException ex)
+            {
+                if (ex.StatusCode.HasValue
+                    && ex.StatusCode.Value == HttpStatusCode.NotFound)
+                {
+                    return null;
+                }
+                throw;
+            }
+        }
+
+        internal static string GetMovieDataPath(IApplicationPaths appPaths)
+        {
+            var dataPath = Path.Combine(appPaths.CachePath, "tvdb-movies");
+
+            return dataPath;
+        }
+
+        internal static string GetMovieDataPath(IApplicationPaths appPaths, string tvdbId)
+        {
+            var dataPath = GetMovieDataPath(appPaths);
+
+            return Path.Combine(dataPath, tvdbId);
+        }
+
+        internal string GetDataFilePath(string tvdbId, string preferredLanguage)
+        {
+            if (string.IsNullOrEmpty(tvdbId))
+            {
+                throw new ArgumentNullException(nameof(tvdbId));
+            }
+
+            var dataPath = GetMovieDataPath(_config.ApplicationPaths, tvdbId);
+
+            const string filename = "movie.json";
+
+            return Path.Combine(dataPath, filename);
+        }
+
+        internal static bool IsValidMovie(Dictionary<string, string> providerIds)
+        {
+            if (providerIds.TryGetValue(MetadataProviders.Tvdb.ToString(), out string id) && !string.IsNullOrWhiteSpace(id))
+            {
+                return true;
+            }
+
+            return false;
+        }
+
+        public Task<HttpResponseInfo> GetImageResponse(string url, CancellationToken cancellationToken)
+        {
+            return _httpClient.GetResponse(new HttpRequestOptions
+            {
+                CancellationToken = cancellationToken,
+                Url = url,
+                BufferContent = false
+            });
+        }
+    }
+}
