@@ -280,7 +280,7 @@ namespace Tvdb
             return matchingTrailers.Select(i => i.url).ToArray();
         }
 
-        public static List<PersonInfo> GetPersonInfos(List<Character> characters, int? episodeId)
+        public static List<PersonInfo> GetPersonInfos(List<Character> characters, int? episodeId = null)
         {
             var people = new List<PersonInfo>();
 

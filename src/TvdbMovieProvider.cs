@@ -243,7 +243,7 @@ namespace Tvdb
                 {
                     Url = url,
                     CancellationToken = cancellationToken,
-                }).ConfigureAwait(false))
+                }, "GET").ConfigureAwait(false))
                 using (var json = response.Content)
                 {
                     var obj = await JsonSerializer.DeserializeFromStreamAsync<MovieResponse>(json).ConfigureAwait(false);

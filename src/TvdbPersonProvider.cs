@@ -104,6 +104,12 @@ namespace Tvdb
                     throw;
                 }
 
+                // FetchMainResult already turns a 404 into null.
+                if (item == null)
+                {
+                    return result;
+                }
+
                 var person = new Person();
 
                 result.HasMetadata = true;
