@@ -171,7 +171,7 @@ namespace Tvdb
 
                 var tvdbLanguage = EntryPoint.Instance.ConvertToTvdbLanguage(language);
 
-                return searchResults.data.Select(i => ToRemoteSearchResult(i, language)).ToList();
+                return searchResults.data.Select(i => ToRemoteSearchResult(i, tvdbLanguage)).ToList();
             }
         }
 
@@ -219,7 +219,7 @@ namespace Tvdb
 
                 var tvdbLanguage = EntryPoint.Instance.ConvertToTvdbLanguage(language);
 
-                return results.data.Select(i => ToRemoteSearchResult(i, language)).ToList();
+                return results.data.Select(i => ToRemoteSearchResult(i, tvdbLanguage)).ToList();
             }
         }
 

@@ -20,7 +20,7 @@ using System.Net;
 
 namespace Tvdb
 {
-    public class TvdbMovieProvider : TvdbBaseProvider<Movie, MovieInfo>, IHasOrder
+    public class TvdbMovieProvider : TvdbBaseProvider<Movie, MovieInfo>, IRemoteMetadataProviderWithOptions<Movie, MovieInfo>, IHasOrder
     {
         internal static TvdbMovieProvider Current { get; private set; }
 

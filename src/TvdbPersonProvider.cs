@@ -48,7 +48,7 @@ namespace Tvdb
         /// Gets the name.
         /// </summary>
         /// <value>The name.</value>
-        public string Name => "TheMovieDb";
+        public string Name => TvdbSeriesProvider.ProviderName;
 
         public async Task<IEnumerable<RemoteSearchResult>> GetSearchResults(PersonLookupInfo searchInfo, CancellationToken cancellationToken)
         {
