@@ -76,6 +76,7 @@ namespace Tvdb.Tests
 
         [Theory]
         [InlineData("Harbor Lights: Dawn!", null, null, "Hafenlichter: Morgengrauen")]
+        [InlineData("Harbor Lights: Dawn (US)", null, null, "Hafenlichter: Morgengrauen")]
         [InlineData(null, "Imdb=tt1010101", null, "Hafenlichter: Morgengrauen")]
         [InlineData(null, "Zap2It=EP0123456", null, "Hafenlichter: Morgengrauen")]
         [InlineData(null, "Tvdb=102", null, "Der Kupfergarten")]
@@ -124,6 +125,7 @@ namespace Tvdb.Tests
             Assert.Equal("From the cache", (await server.Metadata<Series, SeriesInfo>(info)).Item.Name);
             File.SetLastWriteTimeUtc(file, DateTime.UtcNow.AddHours(-13));
             Assert.Equal("Hafenlichter: Morgengrauen", (await server.Metadata<Series, SeriesInfo>(info)).Item.Name);
+            Assert.Equal("Der Kupfergarten", (await server.Metadata<Series, SeriesInfo>(new SeriesInfo { Name = "Copper", MetadataLanguage = "de" })).Item.Name);
         }
 
         [Fact]
@@ -160,9 +162,9 @@ namespace Tvdb.Tests
             var server = NewServer();
 
             var found = Assert.Single(await server.Search<Movie, MovieInfo>(new MovieInfo { Name = "Kartograf", MetadataLanguage = "de" }));
-            var result = await server.Metadata<Movie, MovieInfo>(new MovieInfo { ProviderIds = found.ProviderIds, MetadataLanguage = "de", MetadataCountryCode = "US" });
+            var result = await server.Metadata<Movie, MovieInfo>(new MovieInfo { Name = "Cartographer", MetadataLanguage = "de", MetadataCountryCode = "US" });
 
-            Assert.Equal("Der gläserne Kartograf", found.Name);
+            Assert.Equal(("Der gläserne Kartograf", "201"), (found.Name, found.ProviderIds["Tvdb"]));
             var movie = result.Item;
             Assert.Equal("Der gläserne Kartograf", movie.Name);
             Assert.Equal(new DateTime(2016, 10, 7), movie.PremiereDate.Value.Date);
