@@ -87,7 +87,7 @@ try
 
     BaseItem Item(string kind)
     {
-        var series = new Series { ProviderIds = kind == "series" ? ids : seriesIds, DisplayOrder = order };
+        var series = new Series { ProviderIds = seriesIds, DisplayOrder = order };
         BaseItem item = kind switch
         {
             "series" => series,
