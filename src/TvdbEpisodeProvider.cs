@@ -161,7 +161,11 @@ namespace Tvdb
 
             if (episode != null && fetchExtendedInfo)
             {
+                // the extended record holds the official numbers; keep those of the requested order
+                var listed = episode;
                 episode = await FetchExtendedEpisode(episode.id, cancellationToken).ConfigureAwait(false);
+                episode.seasonNumber = listed.seasonNumber;
+                episode.number = listed.number;
             }
 
             return new Tuple<TvdbEpisode, EpisodesData>(episode, episodes);

@@ -143,11 +143,11 @@ namespace Tvdb.Tests
         }
 
         [Theory]
-        [InlineData("101", "1003", null, null, null, SeriesDisplayOrder.Default, "1003")]
-        [InlineData("101", "1004", 1, 1, null, SeriesDisplayOrder.Default, "1004")]
-        [InlineData("101", null, 1, 2, null, SeriesDisplayOrder.Default, "1002")]
-        [InlineData("101", null, 1, 2, null, SeriesDisplayOrder.Dvd, "1003")]
-        [InlineData("101", null, null, null, "2011-09-26", SeriesDisplayOrder.Default, "1003")]
+        [InlineData("101", "1003", null, null, null, SeriesDisplayOrder.Default, "1003 1x3")]
+        [InlineData("101", "1004", 1, 1, null, SeriesDisplayOrder.Default, "1004 2x1")]
+        [InlineData("101", null, 1, 2, null, SeriesDisplayOrder.Default, "1002 1x2")]
+        [InlineData("101", null, 1, 2, null, SeriesDisplayOrder.Dvd, "1003 1x2")]
+        [InlineData("101", null, null, null, "2011-09-26", SeriesDisplayOrder.Default, "1003 1x3")]
         [InlineData("999", null, 1, 1, null, SeriesDisplayOrder.Default, "")]
         [InlineData(null, null, 1, 1, null, SeriesDisplayOrder.Default, "")]
         public async Task EpisodesAreFoundByIdThenNumbersThenAirDate(string seriesId, string id, int? season, int? number, string aired, SeriesDisplayOrder order, string expected)
@@ -164,7 +164,7 @@ namespace Tvdb.Tests
 
             var results = await NewServer().Search<Episode, EpisodeInfo>(info);
 
-            Assert.Equal(expected, string.Join(",", results.Select(i => i.ProviderIds["Tvdb"])));
+            Assert.Equal(expected, string.Join(",", results.Select(i => $"{i.ProviderIds["Tvdb"]} {i.ParentIndexNumber}x{i.IndexNumber}")));
         }
 
         [Theory]
