@@ -119,9 +119,18 @@ namespace MediaServer
 
     /// <summary>
     /// Finds a language among .NET's neutral cultures by its name or its two- or three-letter code.
+    /// A language with two ISO 639-2 codes gets both, the bibliographic one first, then .NET's.
     /// </summary>
     public class LocalizationManager : ILocalizationManager
     {
+        private static readonly Dictionary<string, string> _bibliographicCodes = new Dictionary<string, string>
+        {
+            ["deu"] = "ger", ["fra"] = "fre", ["nld"] = "dut", ["zho"] = "chi", ["ces"] = "cze",
+            ["ell"] = "gre", ["isl"] = "ice", ["fas"] = "per", ["ron"] = "rum", ["slk"] = "slo",
+            ["sqi"] = "alb", ["hye"] = "arm", ["eus"] = "baq", ["mya"] = "bur", ["kat"] = "geo",
+            ["mkd"] = "mac", ["mri"] = "mao", ["msa"] = "may", ["bod"] = "tib", ["cym"] = "wel"
+        };
+
         public CultureDto FindLanguageInfo(ReadOnlySpan<char> language)
         {
             var code = language.ToString();
@@ -133,7 +142,9 @@ namespace MediaServer
             return culture == null ? null : new CultureDto
             {
                 TwoLetterISOLanguageName = culture.TwoLetterISOLanguageName,
-                ThreeLetterISOLanguageNames = new[] { culture.ThreeLetterISOLanguageName }
+                ThreeLetterISOLanguageNames = _bibliographicCodes.TryGetValue(culture.ThreeLetterISOLanguageName, out var bibliographic)
+                    ? new[] { bibliographic, culture.ThreeLetterISOLanguageName }
+                    : new[] { culture.ThreeLetterISOLanguageName }
             };
         }
     }
