@@ -118,7 +118,7 @@ namespace MediaServer
     }
 
     /// <summary>
-    /// Finds a language among .NET's neutral cultures by its name or its two- or three-letter code.
+    /// Finds a language among .NET's neutral cultures by its name, its two-letter code or either of its three-letter codes.
     /// A language with two ISO 639-2 codes gets both, the bibliographic one first, then .NET's.
     /// </summary>
     public class LocalizationManager : ILocalizationManager
@@ -137,7 +137,9 @@ namespace MediaServer
             var culture = CultureInfo.GetCultures(CultureTypes.NeutralCultures).FirstOrDefault(i => i.Name.Length > 0
                 && (code.Equals(i.Name, StringComparison.OrdinalIgnoreCase)
                     || code.Equals(i.TwoLetterISOLanguageName, StringComparison.OrdinalIgnoreCase)
-                    || code.Equals(i.ThreeLetterISOLanguageName, StringComparison.OrdinalIgnoreCase)));
+                    || code.Equals(i.ThreeLetterISOLanguageName, StringComparison.OrdinalIgnoreCase)
+                    || (_bibliographicCodes.TryGetValue(i.ThreeLetterISOLanguageName, out var bibliographicCode)
+                        && code.Equals(bibliographicCode, StringComparison.OrdinalIgnoreCase))));
 
             return culture == null ? null : new CultureDto
             {

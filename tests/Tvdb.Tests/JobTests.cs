@@ -47,7 +47,7 @@ namespace Tvdb.Tests
         [InlineData("zh-tw", "zhtw", "zh-tw")]
         [InlineData("zh-cn", "zho", "zh-hk")]
         [InlineData("fr-ca", "fra", "fr")]
-        [InlineData("is", "ice", "ice")]
+        [InlineData("is", "ice", "is")]
         [InlineData("xx", "xx", "xx")]
         public void LanguageCodesConvertBothWays(string serverCode, string tvdbCode, string back)
         {
