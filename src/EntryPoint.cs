@@ -2,14 +2,17 @@
  * Acts as the plugin's single shared service. The server constructs it, it stores itself in the
  * static Instance, and it loads the database's language list from an embedded resource. Every API
  * call goes through GetResponse, which first gets a bearer token by logging in once and caching
- * the token in a static field, then sends the request with that token attached. Language codes are
+ * the token in a static field, then sends the request with that token attached; a token the API
+ * rejects is dropped, so the next call logs in again. Language codes are
  * converted both ways between server culture codes and database codes, using fixed special cases,
  * the server's localization data and the loaded language list.
  */
 using MediaBrowser.Common.Net;
 using MediaBrowser.Model.Globalization;
+using MediaBrowser.Model.Net;
 using MediaBrowser.Model.Serialization;
 using System;
+using System.Net;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
@@ -29,7 +32,7 @@ namespace Tvdb
         public static readonly string BaseUrl = "https://api4.thetvdb.com/v4";
         /// <summary>
         /// Shared by all instances and filled by EnsureToken on the first request; once set, it is
-        /// reused for every later request.
+        /// reused for every later request until the API rejects it.
         /// </summary>
         public static string BearerToken = null;
 
@@ -132,7 +135,17 @@ namespace Tvdb
 
             request.RequestHeaders["Authorization"] = "Bearer " + token;
 
-            return await httpClient.SendAsync(request, method);
+            try
+            {
+                return await httpClient.SendAsync(request, method);
+            }
+            catch (HttpException ex) when (ex.StatusCode == HttpStatusCode.Unauthorized)
+            {
+                // The token has expired; unless another call has already replaced it, drop it so
+                // that the next call logs in again.
+                Interlocked.CompareExchange(ref BearerToken, null, token);
+                throw;
+            }
         }
 
         /// <summary>
