@@ -54,7 +54,10 @@ namespace Tvdb
             if (!string.IsNullOrEmpty(id))
             {
                 var obj = await TvdbPersonProvider.Current.EnsurePersonInfo(id, options.DirectoryService, cancellationToken).ConfigureAwait(false);
-                return GetImages(obj);
+                if (obj != null)
+                {
+                    return GetImages(obj);
+                }
             }
 
             return new List<RemoteImageInfo>();

@@ -80,6 +80,11 @@ namespace Tvdb
                             options.DirectoryService,
                             cancellationToken).ConfigureAwait(false);
 
+                        if (seriesDataPath == null)
+                        {
+                            return new List<RemoteImageInfo>();
+                        }
+
                         var tvdbId = season.GetProviderId(MetadataProviders.Tvdb) ??
                             GetSeasonId(seriesDataPath,
                                 TvdbEpisodeProvider.GetSeasonType(season.Series?.DisplayOrder ?? SeriesDisplayOrder.Default),

@@ -8,6 +8,7 @@ using MediaBrowser.Controller.Entities.TV;
 using MediaBrowser.Controller.Providers;
 using MediaBrowser.Model.Drawing;
 using MediaBrowser.Model.Entities;
+using MediaBrowser.Model.Net;
 using MediaBrowser.Model.Providers;
 using static Tvdb.Tests.Harness;
 
@@ -58,7 +59,7 @@ namespace Tvdb.Tests
         }
 
         [Fact]
-        public async Task SignsInOnceSendsTheTokenAndTriesAgainAfterAFailedLogin()
+        public async Task SignsInOnceSendsTheTokenAndTriesAgainAfterAFailedLoginOrARejectedToken()
         {
             var http = new RecordingHttpClient { FailedLogins = 1 };
             var server = NewServer(http);
@@ -73,6 +74,10 @@ namespace Tvdb.Tests
             var calls = http.Requests.Where(i => !i.Url.EndsWith("/login")).ToList();
             Assert.Equal(2, calls.Count);
             Assert.All(calls, i => Assert.Equal("Bearer " + EntryPoint.BearerToken, i.RequestHeaders["Authorization"]));
+
+            EntryPoint.BearerToken = "expired";
+            await Assert.ThrowsAsync<HttpException>(() => server.Search<Movie, MovieInfo>(info));
+            Assert.Single(await server.Search<Movie, MovieInfo>(info));
         }
 
         [Theory]
@@ -203,6 +208,7 @@ namespace Tvdb.Tests
             var episodeImages = await server.Images(new Episode { Series = series, ParentIndexNumber = 1, IndexNumber = 2 });
             var movieImages = await server.Images(new Movie { ProviderIds = Ids("Tvdb", "201") });
             var personImages = await server.Images(new Person { ProviderIds = Ids("Tvdb", "301") });
+            var unknownSeason = new Season { Series = new Series { ProviderIds = Ids("Tvdb", "109") }, IndexNumber = 1 };
 
             Assert.Equal(6, (await server.Images(series)).Count);
             Assert.Equal(new[] { ImageType.Primary, ImageType.Banner }, seasonImages.Select(i => i.Type));
@@ -210,6 +216,8 @@ namespace Tvdb.Tests
             Assert.Equal("https://www.thetvdb.com/banners/episodes/101/1002.jpg", Assert.Single(episodeImages).Url);
             Assert.Equal(new[] { ImageType.Primary, ImageType.Backdrop, ImageType.Banner, ImageType.Art, ImageType.Logo }, movieImages.Select(i => i.Type));
             Assert.Equal("https://artworks.thetvdb.com/banners/person/301/primary.jpg", Assert.Single(personImages).Url);
+            Assert.Empty(await server.Images(unknownSeason));
+            Assert.Empty(await server.Images(new Person { ProviderIds = Ids("Tvdb", "304") }));
             Assert.All(seasonImages.Concat(episodeImages).Concat(movieImages).Concat(personImages), i => Assert.Equal("TheTVDB", i.ProviderName));
         }
 
