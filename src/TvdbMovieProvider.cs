@@ -97,7 +97,9 @@ namespace Tvdb
             if (IsValidMovie(providerIds))
             {
                 var tvdbId = providerIds[MetadataProviders.Tvdb.ToString()];
+                var queriedById = result.QueriedById;
                 result = await FetchMovieData(tvdbId, info.MetadataLanguage, info.MetadataCountryCode, options.DirectoryService, cancellationToken).ConfigureAwait(false);
+                result.QueriedById = queriedById;
                 result.HasMetadata = result.Item != null;
             }
 

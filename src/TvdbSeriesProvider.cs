@@ -103,6 +103,7 @@ namespace Tvdb
 
             if (IsValidSeries(providerIds))
             {
+                var queriedById = result.QueriedById;
                 result = await FetchSeriesData(
                         providerIds[MetadataProviders.Tvdb.ToString()], 
                         TvdbEpisodeProvider.GetSeasonType(SeriesDisplayOrder.Default), 
@@ -112,6 +113,7 @@ namespace Tvdb
                         cancellationToken)
                     .ConfigureAwait(false);
 
+                result.QueriedById = queriedById;
                 result.HasMetadata = result.Item != null;
             }
 
