@@ -154,11 +154,11 @@ namespace Tvdb
         /// </summary>
         private TvdbLanguageInfo GetTvdbLanguageInfo(string language)
         {
-            foreach (var language2 in TvdbLanguages)
+            foreach (var languageInfo in TvdbLanguages)
             {
-                if (string.Equals(language2.id, language, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(languageInfo.id, language, StringComparison.OrdinalIgnoreCase))
                 {
-                    return language2;
+                    return languageInfo;
                 }
             }
 
@@ -203,21 +203,21 @@ namespace Tvdb
             var culture = localizationManager.FindLanguageInfo(language.AsSpan());
             if (culture != null)
             {
-                var cultures = culture.ThreeLetterISOLanguageNames;
-                if (cultures.Length == 1)
+                var threeLetterNames = culture.ThreeLetterISOLanguageNames;
+                if (threeLetterNames.Length == 1)
                 {
-                    return cultures[0];
+                    return threeLetterNames[0];
                 }
 
-                foreach (var culture2 in cultures)
+                foreach (var threeLetterName in threeLetterNames)
                 {
-                    var info = GetTvdbLanguageInfo(culture2);
+                    var info = GetTvdbLanguageInfo(threeLetterName);
                     if (info != null)
                     {
                         return info.id;
                     }
                 }
-                return cultures[0];
+                return threeLetterNames[0];
             }
 
             return language;
