@@ -137,7 +137,7 @@ namespace Tvdb
 
             try
             {
-                return await httpClient.SendAsync(request, method);
+                return await httpClient.SendAsync(request, method).ConfigureAwait(false);
             }
             catch (HttpException ex) when (ex.StatusCode == HttpStatusCode.Unauthorized)
             {
