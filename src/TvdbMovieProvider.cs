@@ -124,22 +124,22 @@ namespace Tvdb
 
         private void AddMovieInfo(MetadataResult<Movie> metadataResult, MovieData data, string language, string country)
         {
-            var movieInfo = metadataResult.Item;
+            var movie = metadataResult.Item;
 
             if (DateTimeOffset.TryParse(data.first_release?.date, out DateTimeOffset released))
             {
-                movieInfo.PremiereDate = released;
-                movieInfo.ProductionYear = released.Year;
+                movie.PremiereDate = released;
+                movie.ProductionYear = released.Year;
             }
 
             // Id
-            movieInfo.SetProviderId(MetadataProviders.Tvdb, data.id.ToString(CultureInfo.InvariantCulture));
+            movie.SetProviderId(MetadataProviders.Tvdb, data.id.ToString(CultureInfo.InvariantCulture));
             if (data.remoteIds != null)
             {
                 foreach (var id in data.remoteIds)
                 {
                     var parsedId = id.GetProviderId();
-                    movieInfo.ProviderIds[parsedId.Key] = parsedId.Value;
+                    movie.ProviderIds[parsedId.Key] = parsedId.Value;
                 }
             }
 
@@ -147,40 +147,40 @@ namespace Tvdb
             var overviewTranslation = data.translations?.GetOverviewTranslation(preferredLanguage);
             if (overviewTranslation != null)
             {
-                movieInfo.Overview = overviewTranslation.overview;
+                movie.Overview = overviewTranslation.overview;
             }
             var nameTranslation = data.translations?.GetNameTranslation(preferredLanguage);
             if (nameTranslation != null)
             {
-                movieInfo.Name = nameTranslation.name;
+                movie.Name = nameTranslation.name;
             }
             else
             {
-                movieInfo.Name = data.name;
+                movie.Name = data.name;
             }
 
             if (data.trailers != null)
             {
-                movieInfo.RemoteTrailers = GetRemoteTrailers(data.trailers, preferredLanguage);
+                movie.RemoteTrailers = GetRemoteTrailers(data.trailers, preferredLanguage);
             }
 
             if (data.genres != null)
             {
-                movieInfo.SetGenres(data.genres.Select(i => i.name));
+                movie.SetGenres(data.genres.Select(i => i.name));
             }
 
             if (data.studios != null)
             {
-                movieInfo.SetStudios(data.studios.Select(i => i.name));
+                movie.SetStudios(data.studios.Select(i => i.name));
             }
 
             if (data.contentRatings != null)
             {
-                var usRating = TvdbEpisodeProvider.Current.GetContentRating(data.contentRatings, country);
+                var rating = TvdbEpisodeProvider.Current.GetContentRating(data.contentRatings, country);
 
-                if (usRating != null)
+                if (rating != null)
                 {
-                    movieInfo.OfficialRating = usRating.name;
+                    movie.OfficialRating = rating.name;
                 }
             }
 
@@ -208,29 +208,29 @@ namespace Tvdb
 
             var cacheKey = dataFilePath;
 
-            if (!directoryService.TryGetFromCache(cacheKey, out MovieData seriesInfo))
+            if (!directoryService.TryGetFromCache(cacheKey, out MovieData movieInfo))
             {
                 var fileInfo = _fileSystem.GetFileSystemInfo(dataFilePath);
 
                 if (fileInfo.Exists && (DateTimeOffset.UtcNow - _fileSystem.GetLastWriteTimeUtc(fileInfo) <= EntryPoint.MetadataRefreshCacheTime))
                 {
-                    seriesInfo = await JsonSerializer.DeserializeFromFileAsync<MovieData>(dataFilePath).ConfigureAwait(false);
+                    movieInfo = await JsonSerializer.DeserializeFromFileAsync<MovieData>(dataFilePath).ConfigureAwait(false);
                 }
 
-                if (seriesInfo == null)
+                if (movieInfo == null)
                 {
-                    seriesInfo = await FetchMainResult(tvdbId, language, cancellationToken).ConfigureAwait(false);
-                    if (seriesInfo != null)
+                    movieInfo = await FetchMainResult(tvdbId, language, cancellationToken).ConfigureAwait(false);
+                    if (movieInfo != null)
                     {
                         _fileSystem.CreateDirectory(_fileSystem.GetDirectoryName(dataFilePath));
-                        JsonSerializer.SerializeToFile(seriesInfo, dataFilePath);
+                        JsonSerializer.SerializeToFile(movieInfo, dataFilePath);
                     }
                 }
 
-                directoryService.AddOrUpdateCache(cacheKey, seriesInfo);
+                directoryService.AddOrUpdateCache(cacheKey, movieInfo);
             }
 
-            return seriesInfo;
+            return movieInfo;
         }
 
         internal async Task<MovieData> FetchMainResult(string id, string language, CancellationToken cancellationToken)

@@ -53,10 +53,10 @@ namespace Tvdb
 
             if (!string.IsNullOrEmpty(id))
             {
-                var obj = await TvdbPersonProvider.Current.EnsurePersonInfo(id, options.DirectoryService, cancellationToken).ConfigureAwait(false);
-                if (obj != null)
+                var personData = await TvdbPersonProvider.Current.EnsurePersonInfo(id, options.DirectoryService, cancellationToken).ConfigureAwait(false);
+                if (personData != null)
                 {
-                    return GetImages(obj);
+                    return GetImages(personData);
                 }
             }
 

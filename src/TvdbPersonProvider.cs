@@ -135,7 +135,7 @@ namespace Tvdb
             return result;
         }
 
-        public Task<MetadataResult<Person>> GetMetadata(PersonLookupInfo id, CancellationToken cancellationToken)
+        public Task<MetadataResult<Person>> GetMetadata(PersonLookupInfo info, CancellationToken cancellationToken)
         {
             return Task.FromResult(new MetadataResult<Person>());
         }
@@ -231,9 +231,9 @@ namespace Tvdb
 
         private static string GetDataPath(IApplicationPaths appPaths, string tvdbId)
         {
-            var seriesDataPath = Path.Combine(GetPersonsDataPath(appPaths), tvdbId.Substring(0, 1));
+            var letterPath = Path.Combine(GetPersonsDataPath(appPaths), tvdbId.Substring(0, 1));
 
-            return Path.Combine(seriesDataPath, tvdbId);
+            return Path.Combine(letterPath, tvdbId);
         }
 
         internal static string GetDataFilePath(IApplicationPaths appPaths, string tvdbId)

@@ -74,22 +74,22 @@ namespace Tvdb
 
                     try
                     {
-                        var seriesDataPath = await TvdbSeriesProvider.Current.EnsureSeriesInfo(
+                        var seriesData = await TvdbSeriesProvider.Current.EnsureSeriesInfo(
                             series.GetProviderId(MetadataProviders.Tvdb),
                             language,
                             options.DirectoryService,
                             cancellationToken).ConfigureAwait(false);
 
-                        if (seriesDataPath == null)
+                        if (seriesData == null)
                         {
                             return new List<RemoteImageInfo>();
                         }
 
                         var tvdbId = season.GetProviderId(MetadataProviders.Tvdb) ??
-                            GetSeasonId(seriesDataPath,
+                            GetSeasonId(seriesData,
                                 TvdbEpisodeProvider.GetSeasonType(season.Series?.DisplayOrder ?? SeriesDisplayOrder.Default),
                                 season.IndexNumber.Value) ??
-                            GetSeasonId(seriesDataPath,
+                            GetSeasonId(seriesData,
                                 TvdbEpisodeProvider.GetSeasonType(SeriesDisplayOrder.Default),
                                 season.IndexNumber.Value);
 
@@ -98,7 +98,7 @@ namespace Tvdb
                             return new List<RemoteImageInfo>();
                         }
 
-                        return GetImages(seriesDataPath, tvdbId);
+                        return GetImages(seriesData, tvdbId);
                     }
                     catch (FileNotFoundException)
                     {

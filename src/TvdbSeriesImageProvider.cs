@@ -62,15 +62,15 @@ namespace Tvdb
 
                 try
                 {
-                    var seriesDataPath = await TvdbSeriesProvider.Current.EnsureSeriesInfo(
+                    var seriesData = await TvdbSeriesProvider.Current.EnsureSeriesInfo(
                         item.GetProviderId(MetadataProviders.Tvdb),
                         language,
                         options.DirectoryService,
                         cancellationToken).ConfigureAwait(false);
 
-                    if (seriesDataPath?.artworks != null)
+                    if (seriesData?.artworks != null)
                     {
-                        return GetImages(seriesDataPath.artworks);
+                        return GetImages(seriesData.artworks);
                     }
                 }
                 catch (FileNotFoundException)

@@ -320,11 +320,11 @@ namespace Tvdb
 
             if (data.contentRatings != null)
             {
-                var rd = TvdbEpisodeProvider.Current.GetContentRating(data.contentRatings, country);
+                var rating = TvdbEpisodeProvider.Current.GetContentRating(data.contentRatings, country);
 
-                if (rd != null)
+                if (rating != null)
                 {
-                    series.OfficialRating = rd.name;
+                    series.OfficialRating = rating.name;
                 }
             }
 
