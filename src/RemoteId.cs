@@ -39,9 +39,7 @@ namespace Tvdb
                 name = MetadataProviders.Zap2It.ToString();
             }
 
-            var value = id;
-
-            return new KeyValuePair<string, string>(name, value);
+            return new KeyValuePair<string, string>(name, id);
         }
     }
 }

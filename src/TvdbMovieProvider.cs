@@ -267,16 +267,12 @@ namespace Tvdb
 
         internal static string GetMovieDataPath(IApplicationPaths appPaths)
         {
-            var dataPath = Path.Combine(appPaths.CachePath, "tvdb-movies");
-
-            return dataPath;
+            return Path.Combine(appPaths.CachePath, "tvdb-movies");
         }
 
         internal static string GetMovieDataPath(IApplicationPaths appPaths, string tvdbId)
         {
-            var dataPath = GetMovieDataPath(appPaths);
-
-            return Path.Combine(dataPath, tvdbId);
+            return Path.Combine(GetMovieDataPath(appPaths), tvdbId);
         }
 
         internal string GetDataFilePath(string tvdbId, string preferredLanguage)

@@ -112,7 +112,6 @@ namespace Tvdb
 
                 var person = new Person();
 
-                result.HasMetadata = true;
                 person.Name = item.name;
                 if (!string.IsNullOrWhiteSpace(item.birthPlace))
                 {
@@ -216,7 +215,7 @@ namespace Tvdb
             {
                 if (ex.StatusCode.HasValue)
                 {
-                    if (ex.StatusCode.Value == System.Net.HttpStatusCode.NotFound)
+                    if (ex.StatusCode.Value == HttpStatusCode.NotFound)
                     {
                         return null;
                     }
@@ -240,7 +239,7 @@ namespace Tvdb
         {
             var dataPath = GetDataPath(appPaths, tvdbId);
 
-            var filename = string.Format("info.json");
+            var filename = "info.json";
 
             return Path.Combine(dataPath, filename);
         }

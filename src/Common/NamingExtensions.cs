@@ -12,7 +12,7 @@ namespace Tvdb.Common
             if (name == null)
             {
                 return null;
-            };
+            }
 
             return GetComparableName(name);
         }
@@ -24,7 +24,7 @@ namespace Tvdb.Common
             var sb = new StringBuilder();
             foreach (char c in name)
             {
-                if ((int)c >= 0x2B0 && (int)c <= 0x0333)
+                if (c >= 0x2B0 && c <= 0x0333)
                 {
                     // skip char modifier and diacritics 
                 }
