@@ -104,7 +104,7 @@ namespace Tvdb
                     CancellationToken = cancellationToken,
                     Url = BaseUrl + "/login",
                     RequestContentType = "application/json",
-                    RequestContent = "{\"apikey\": \"YOUR_TVDB_API_KEY\"}".AsMemory()
+                    RequestContent = ("{\"apikey\": \"" + ApiKey + "\"}").AsMemory()
                 }, "POST").ConfigureAwait(false))
                 {
                     using (var stream = response.Content)
